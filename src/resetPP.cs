@@ -1,0 +1,18 @@
+using UnityEngine;
+
+/// <summary>
+/// Clearing everything also drops the stored record ID, so the next session fetches or receives a
+/// new participant number.
+/// </summary>
+public class resetPP : MonoBehaviour
+{
+    // This function will reset all PlayerPrefs and ensure it saves properly
+    public void resetPlayerPrefs()
+    {
+        // Delete all PlayerPrefs (including GLOBAL_RECORD_ID)
+        PlayerPrefs.DeleteAll();
+
+        // Save to ensure the changes are persisted
+        PlayerPrefs.Save();
+    }
+}
