@@ -24,7 +24,7 @@ public class PreTestSubmit : MonoBehaviour
     private int recordCount = 3;  // Start counting records from 3 for this survey
 
     // Constants
-    private const string API_PATH = "https://redcap.research.example/api/?";
+    public string API_PATH = "https://redcap.research.example/api/?";
     private const string API_TOKEN = "YOUR_PRETEST_API_TOKEN";
 
     public List<Questions> preTestQuestions;

@@ -23,7 +23,7 @@ public class Submit : MonoBehaviour
     public bool useOfflineMode = false;
 
     // Constants
-    private const string API_PATH = "https://redcap.research.example/api/?";
+    public string API_PATH = "https://redcap.research.example/api/?";
     private const string API_TOKEN = "YOUR_SURVEY_API_TOKEN";     // A Hard-coded token for writing (POST) to our REDCap backend
     public List<Questions> questions;
 

@@ -11,6 +11,8 @@ public class resetPP : MonoBehaviour
     {
         // Delete all PlayerPrefs (including GLOBAL_RECORD_ID)
         PlayerPrefs.DeleteAll();
+        // The session's copy of the record ID goes too, so it is not sent before a new one is set.
+        RecordID.ResetGlobalRecordID();
 
         // Save to ensure the changes are persisted
         PlayerPrefs.Save();
