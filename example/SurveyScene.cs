@@ -59,9 +59,10 @@ public class SurveyScene
         {
             Console.WriteLine("Popup: " + scene.popupText.text);
         }
-        if (scene.Unanswered().Any())
+        List<string> unanswered = scene.Unanswered();
+        if (unanswered.Any())
         {
-            Console.WriteLine("Marked unanswered: " + string.Join(", ", scene.Unanswered()));
+            Console.WriteLine("Marked unanswered: " + string.Join(", ", unanswered));
         }
         Console.WriteLine("Button: " + scene.button.GetComponentInChildren<TextMeshProUGUI>().text
             + (scene.button.image.color == Color.gray ? " (greyed)" : ""));
