@@ -97,7 +97,7 @@ public class PreTestSubmit : MonoBehaviour
 
     private IEnumerator HandleSendPreTest(PreTestSurvey surveyData)
     {
-        UnityWebRequest request = new UnityWebRequest(API_PATH, UnityWebRequest.kHttpVerbPOST);
+        using UnityWebRequest request = new UnityWebRequest(API_PATH, UnityWebRequest.kHttpVerbPOST);
 
         request.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
 

@@ -19,6 +19,7 @@ public class PreTestValidator : MonoBehaviour
 
     private Color originalButtonColor;
     private Color grayedOutButtonColor = Color.gray; // Grayed-out color remains gray
+    private bool isSubmitting = false; // Set when the upload starts, so further clicks send nothing
 
     void Start()
     {
@@ -168,6 +169,11 @@ void ProceedToNextStep()
 {
     if (preTestSubmit != null)
     {
+        if (isSubmitting)
+        {
+            return;
+        }
+        isSubmitting = true;
         StartCoroutine(SubmitAndProceed());
     }
     else

@@ -99,7 +99,7 @@ public class Submit : MonoBehaviour
     // Coroutine to find the next available record ID
     private IEnumerator GetNextAvailableRecordID(System.Action<int> callback)
     {
-        UnityWebRequest request = new UnityWebRequest(API_PATH, UnityWebRequest.kHttpVerbPOST);
+        using UnityWebRequest request = new UnityWebRequest(API_PATH, UnityWebRequest.kHttpVerbPOST);
         request.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
 
         // Fetch all record IDs from REDCap
@@ -161,7 +161,7 @@ public class Submit : MonoBehaviour
     // This corouine is used to perfrom the web-request to perform the POST
     public IEnumerator HandleSend(RedcapSurvey responseObject)
     {
-        UnityWebRequest request = new UnityWebRequest(API_PATH, UnityWebRequest.kHttpVerbPOST);
+        using UnityWebRequest request = new UnityWebRequest(API_PATH, UnityWebRequest.kHttpVerbPOST);
 
         //content type must always be application/x-www-form-urlencoded - REDCap requirement
         request.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");

@@ -38,8 +38,12 @@ public class JobTests : IDisposable
     public void PreTestUploadSavesTheNewRecordIDAndLoadsHouseScene()
     {
         Holding(PreTestToken, "5");
-        AnsweredPreTest(apiPath).Continue();
+        SurveyScene scene = AnsweredPreTest(apiPath);
+        scene.Continue();
+        // Pressing Continue again once the upload has started sends no second record.
+        SurveyScene.Press(scene.button);
 
+        Assert.Equal(new[] { "5", "6" }, server.projects[PreTestToken].Keys);
         Dictionary<string, string> record = server.projects[PreTestToken]["6"];
         Assert.Equal("0", record["pretestyesno"]);
         Assert.Equal("second", record["pretestopenended_2"]);

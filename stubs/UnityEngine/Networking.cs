@@ -1,12 +1,13 @@
 // A stand-in for the Unity engine's web requests: each request is sent for real over HTTP and has
 // finished when SendWebRequest returns.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public const string kHttpVerbPOST = "POST";
 
@@ -75,6 +76,16 @@ namespace UnityEngine.Networking
                 downloadHandler.text = text;
             }
             return new UnityWebRequestAsyncOperation();
+        }
+
+        /// <summary>
+        /// Lets go of the handlers, as the engine does; the HTTP response was released when the
+        /// request finished.
+        /// </summary>
+        public void Dispose()
+        {
+            uploadHandler = null;
+            downloadHandler = null;
         }
     }
 
